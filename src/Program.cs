@@ -12,7 +12,7 @@ namespace ConsoleApp1
     class Program
     {
 
-        static string baseUrl = "http://insurance-registry.example/pages/api.php?key=YOUR_API_KEY";
+        static string baseUrl = Environment.GetEnvironmentVariable("INSURANCE_API_URL") ?? "http://insurance-registry.example/pages/api.php?key=YOUR_API_KEY";
         static DateTime NextExecution;
         static void Main(string[] args)
         {
@@ -153,6 +153,7 @@ namespace ConsoleApp1
                         // Otherwise the lookup came back empty and the record is new.
                         if (obj.TRANS_ID > 0)
                         {
+                            Trans.TRANS_ID = obj.TRANS_ID;
                             Trans.Update();
                         }
                         else
@@ -162,6 +163,8 @@ namespace ConsoleApp1
                     }
                 }
             }
+
+            processed = true;
 
             while (!processed)
             {

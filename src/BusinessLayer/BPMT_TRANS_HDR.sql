@@ -1,0 +1,23 @@
+CREATE TABLE IF NOT EXISTS BPMT_TRANS_HDR (
+    TRANS_ID serial PRIMARY KEY,
+    CERTIFICATE_NO text,
+    POLICY_NO text,
+    TRANS_DATE text,
+    IS_CANCEL int,
+    INSURER text,
+    AGENT text,
+    TYPE text,
+    SECURITY_CODE text,
+    BUSINESS_NAME text,
+    BUSINESS_ADDRESS text,
+    BRGY text,
+    BUSINESS_TYPE text,
+    AREA text,
+    INCEPTION_DATE text,
+    EXPIRY_DATE text,
+    LGT text,
+    VAT text,
+    DOC_STAMPS text,
+    PREMIUM text,
+    TOTAL_INSURED text
+);

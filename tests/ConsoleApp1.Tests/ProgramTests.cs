@@ -40,12 +40,12 @@ namespace ConsoleApp1.Tests
                 var output = program.StandardOutput.ReadToEnd();
                 Assert.Equal(0, program.ExitCode);
                 Assert.Equal(days, output.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
-                Assert.Equal(expected.OrderBy(r => r), Rows());
+                Assert.Equal(expected.OrderBy(r => r), Rows().OrderBy(r => r));
             }
         }
 
         static List<string> Rows() => Database.Execute(
-            "SELECT BUSINESS_NAME, TRANS_DATE, CERTIFICATE_NO, IS_CANCEL, PREMIUM FROM BPMT_TRANS_HDR ORDER BY 1, 2", new ParameterCollection(), command =>
+            "SELECT BUSINESS_NAME, TRANS_DATE, CERTIFICATE_NO, IS_CANCEL, PREMIUM FROM BPMT_TRANS_HDR", new ParameterCollection(), command =>
             {
                 var rows = new List<string>();
                 using (var reader = command.ExecuteReader())

@@ -1,6 +1,8 @@
 # Sourced from the project's root (`. stubs/up.sh`): starts this machine's PostgreSQL with the program's table and
 # the insurance registry's stand-in (stubs/insurance_registry.py), and exports JCORE_CONNECTION and INSURANCE_API_URL.
 command -v pg_lsclusters >/dev/null || { apt-get update && apt-get install -y postgresql; }
+# A server that was killed leaves its socket's lock file behind, and a process that now has its PID blocks the start.
+pg_lsclusters -h | grep -q ' online ' || rm -f /var/run/postgresql/.s.PGSQL.*.lock
 service postgresql start
 runuser -u postgres -- psql -qc "ALTER USER postgres PASSWORD 'postgres'"
 runuser -u postgres -- psql -tAc "SELECT 1 FROM pg_database WHERE datname = 'insurance'" | grep -q 1 \

@@ -191,8 +191,6 @@ namespace ConsoleApp1
 
                 client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
 
-                client.DownloadStringAsync(uri);
-
                 // processed is set only at the end of this handler, after every record is written.
                 // The wait loop below depends on that flag.
                 client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(async (o, u) =>
@@ -235,6 +233,7 @@ namespace ConsoleApp1
 
                         if (obj.TRANS_ID > 0)
                         {
+                            Trans.TRANS_ID = obj.TRANS_ID;
                             Trans.Update();
                         }
                         else
@@ -247,6 +246,8 @@ namespace ConsoleApp1
                     processed = true;
                     Console.WriteLine("");
                 });
+
+                client.DownloadStringAsync(uri);
             }
 
             while (!processed)

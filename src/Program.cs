@@ -105,10 +105,10 @@ namespace ConsoleApp1
 
                     // This call blocks until the response arrives. A WebException stops the whole
                     // run, and days already processed stay written.
-                    string x = client.DownloadString(uri);
+                    string json = client.DownloadString(uri);
 
 
-                    Root response = JsonConvert.DeserializeObject<Root>(x);
+                    Root response = JsonConvert.DeserializeObject<Root>(json);
                     // If the response has no records array, this throws NullReferenceException. An
                     // empty array writes nothing for that day.
                     foreach (var item in response.records)
@@ -193,9 +193,9 @@ namespace ConsoleApp1
 
                 // processed is set only at the end of this handler, after every record is written.
                 // The wait loop below depends on that flag.
-                client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(async (o, u) =>
+                client.DownloadStringCompleted += new DownloadStringCompletedEventHandler((sender, e) =>
                 {
-                    Root response = JsonConvert.DeserializeObject<Root>(u.Result);
+                    Root response = JsonConvert.DeserializeObject<Root>(e.Result);
                     foreach (var item in response.records)
                     {
 
